@@ -93,6 +93,7 @@ namespace iDoctorFTPHelper
         m_cl.Port = Port;
         m_cl.EncryptionMode = m_mode;
         m_cl.DataConnectionType = DataConnectionType;
+        m_cl.ValidateCertificate += OnValidateCertificate;
         m_cl.Connect();
         // we always want Job/User format and set it every time
         // we connect to signifiy that our code is aware that

@@ -1,0 +1,8 @@
+namespace iDoctorFTPHelper
+{
+  enum FTPAction
+  {
+    DownloadFile = 0,
+    UploadFile = 1
+  }
+}
