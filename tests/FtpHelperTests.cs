@@ -71,10 +71,12 @@ public class FtpHelperTests : IDisposable
   }
 
   [Fact]
-  public void LogsAFailedLogin()
+  public void LogsAFailedLoginAndTransfersNothing()
   {
     using (Server("0", Password, out string port))
       Helper(port, "wrong", "0", "1", $"0,{m_dir}/got.txt,remote.txt");
-    Assert.Contains("530", File.ReadAllText(m_log));
+    string log = File.ReadAllText(m_log);
+    Assert.Contains("530", log);
+    Assert.DoesNotContain("TYPE I", log);
   }
 }

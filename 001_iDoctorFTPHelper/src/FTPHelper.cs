@@ -103,6 +103,7 @@ namespace iDoctorFTPHelper
       catch (Exception exc)
       {
         Console.WriteLine(exc.ToString());
+        return false;
       }
 
       return true;
