@@ -85,7 +85,7 @@ namespace iDoctorFTPHelper
             Regex csv = new Regex(pattern,
                                   RegexOptions.Compiled);
 
-            StreamReader file = new StreamReader(m_actionfile);
+            using StreamReader file = new StreamReader(m_actionfile);
             while ((inputLine = file.ReadLine()) != null)
             {
               int ctParm = 0;
