@@ -1,7 +1,7 @@
 # Stand-in for the telnet server of a VIOS system, for trying the telnet runner here.
 # Usage: /usr/bin/python3 vios_telnet.py <port> <user> <password>
 # Listens on 127.0.0.1 and prints "ready" once it does. After a login it runs each line
-# it receives through sh -c and sends back the output and a "$ " prompt.
+# it receives through sh -c and sends back the output as it comes, then a "$ " prompt.
 import socketserver, subprocess, sys
 
 IAC, WILL, ECHO, SGA = 255, 251, 1, 3
@@ -35,8 +35,10 @@ class Session(socketserver.StreamRequestHandler):
             return
         self.send('$ ')
         while (command := self.readline()) is not None:
-            done = subprocess.run(['sh', '-c', command], stdout=subprocess.PIPE, stderr=subprocess.STDOUT)
-            self.send(done.stdout.decode(errors='replace') + '$ ')
+            with subprocess.Popen(['sh', '-c', command], stdout=subprocess.PIPE, stderr=subprocess.STDOUT) as shell:
+                while out := shell.stdout.read1():
+                    self.send(out.decode(errors='replace'))
+            self.send('$ ')
 
 
 socketserver.ThreadingTCPServer.allow_reuse_address = True

@@ -32,6 +32,14 @@ public class TelnetTests : IDisposable
   }
 
   [Fact]
+  public void WaitsForTextThatComesInPiecesInAnyCaseAndEndsWithTheScript()
+  {
+    File.WriteAllText(m_script, Script("printf 'Continue ' && sleep 1 && printf '[y/n]?' && sleep 1", "Continue [y/n]?"));
+    Runner("127.0.0.1", User, Password, m_script, m_log);
+    Assert.EndsWith("Continue [y/n]?", File.ReadAllText(m_log));
+  }
+
+  [Fact]
   public void WaitsForTheNextScriptAnnouncedByAGoFile()
   {
     File.WriteAllText(m_script, Script("echo first", "$", "<<WAIT>>"));

@@ -120,6 +120,12 @@ namespace iDoctorTelnet
                         }
                     }
                 }
+                else
+                {
+                    // The script ran out without <<ENDSCRIPT>>: write the log and exit.
+                    CreateLogFile();
+                    return;
+                }
             }
         }
 

@@ -59,16 +59,18 @@ namespace iDoctorTelnet
 			if (!m_socket.Connected) return null; 
 			StringBuilder sb = new StringBuilder(); 
 			StringBuilder output = new StringBuilder();
+			long Second = 0;
 			string strResult; 
 			do 
 			{ 
 			ParseData(sb); 
 			Thread.Sleep(5); 
-			strResult = sb.ToString().TrimEnd(new char[] { (char)13, (char)10, (char)32 }).ToUpper(); 
+			Second = (sb.Length > 0) ? 0 : Second + 5;
 			Console.Write(sb.ToString());
 			output.Append(sb.ToString());
+			strResult = output.ToString().TrimEnd(new char[] { (char)13, (char)10, (char)32 }).ToUpper(); 
 			sb = new StringBuilder(); 
-			} while (!strResult.EndsWith(value) && ((value != "<<prompt>>") || (!strResult.EndsWith("$") && !strResult.EndsWith(">")))); 
+			} while ((Second <= 60000) && !strResult.EndsWith(value.ToUpper()) && ((value != "<<prompt>>") || (!strResult.EndsWith("$") && !strResult.EndsWith(">")))); 
 			return output.ToString(); 
 		}
 		
