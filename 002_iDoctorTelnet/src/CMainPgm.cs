@@ -140,11 +140,13 @@ namespace iDoctorTelnet
                     byte[] data = new byte[10024];
 
                     System.Text.UTF8Encoding encoding = new System.Text.UTF8Encoding(true);
+                    System.Text.Decoder decoder = encoding.GetDecoder();
+                    char[] chars = new char[encoding.GetMaxCharCount(data.Length)];
 
                     int bytesRead;
                     while ((bytesRead = file.Read(data, 0, data.Length)) > 0)
                     {
-                        contents = contents + encoding.GetString(data, 0, bytesRead).ToString();
+                        contents = contents + new string(chars, 0, decoder.GetChars(data, 0, bytesRead, chars, 0));
                     }
                 }
             }
