@@ -60,7 +60,7 @@ namespace iDoctorTelnet
 			StringBuilder sb = new StringBuilder(); 
 			StringBuilder output = new StringBuilder();
 			long Second = 0;
-			string strResult; 
+			string strResult = ""; 
 			do 
 			{ 
 			ParseData(sb); 
@@ -68,7 +68,8 @@ namespace iDoctorTelnet
 			Second = (sb.Length > 0) ? 0 : Second + 5;
 			Console.Write(sb.ToString());
 			output.Append(sb.ToString());
-			strResult = output.ToString().TrimEnd(new char[] { (char)13, (char)10, (char)32 }).ToUpper(); 
+			if (sb.Length > 0)
+				strResult = output.ToString().TrimEnd(new char[] { (char)13, (char)10, (char)32 }).ToUpper(); 
 			sb = new StringBuilder(); 
 			} while ((Second <= 60000) && !strResult.EndsWith(value.ToUpper()) && ((value != "<<prompt>>") || (!strResult.EndsWith("$") && !strResult.EndsWith(">")))); 
 			return output.ToString(); 
