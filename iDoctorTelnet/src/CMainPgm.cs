@@ -62,9 +62,9 @@ namespace iDoctorTelnet
                 if (iPosSend != -1)
                 {
                     // Parse send command.
-                    int iPosColon = m_strScript.IndexOf(";", iPosSend);
-                    strSEND = m_strScript.Substring(iPosSend + 6, iPosColon - (iPosSend + 7));
-                    m_strScript = m_strScript.Substring(iPosColon + 3);
+                    int iPosSemicolon = m_strScript.IndexOf(";", iPosSend);
+                    strSEND = m_strScript.Substring(iPosSend + 6, iPosSemicolon - (iPosSend + 7));
+                    m_strScript = m_strScript.Substring(iPosSemicolon + 3);
 
                     // Check for Done command and exit if found.
                     if (strSEND == "<<ENDSCRIPT>>")
@@ -109,9 +109,9 @@ namespace iDoctorTelnet
                         if (iPosSend != -1)
                         {
                             // Parse the WAIT in the script file.
-                            iPosColon = m_strScript.IndexOf(";", iPosSend);
-                            strWAIT = m_strScript.Substring(iPosSend + 6, iPosColon - (iPosSend + 7));
-                            m_strScript = m_strScript.Substring(iPosColon + 3);
+                            iPosSemicolon = m_strScript.IndexOf(";", iPosSend);
+                            strWAIT = m_strScript.Substring(iPosSend + 6, iPosSemicolon - (iPosSend + 7));
+                            m_strScript = m_strScript.Substring(iPosSemicolon + 3);
 
                             // Wait for the expected return on the telnet line before
                             // the next command.
