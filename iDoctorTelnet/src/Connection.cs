@@ -39,18 +39,18 @@ namespace iDoctorTelnet
 			if (!m_socket.Connected) return null;
 			StringBuilder sb = new StringBuilder();
 			StringBuilder output = new StringBuilder();
-			long Second = 0;
+			long Milliseconds = 0;
 			string strResult;
 			do
 			{
 				ParseData(sb);
 				Thread.Sleep(5);
-				Second += 5;
+				Milliseconds += 5;
 				strResult = sb.ToString().TrimEnd(new char[] { (char)13, (char)10, (char)32 }).ToUpper();
 				Console.Write(sb.ToString());
 				output.Append(sb.ToString());
 				sb = new StringBuilder();
-			} while ((Second <= 2000) && !strResult.EndsWith("$") && !strResult.EndsWith(">"));
+			} while ((Milliseconds <= 2000) && !strResult.EndsWith("$") && !strResult.EndsWith(">"));
 			return output.ToString();
 		}
 		
@@ -59,19 +59,19 @@ namespace iDoctorTelnet
 			if (!m_socket.Connected) return null; 
 			StringBuilder sb = new StringBuilder(); 
 			StringBuilder output = new StringBuilder();
-			long Second = 0;
+			long Milliseconds = 0;
 			string strResult = ""; 
 			do 
 			{ 
 			ParseData(sb); 
 			Thread.Sleep(5); 
-			Second = (sb.Length > 0) ? 0 : Second + 5;
+			Milliseconds = (sb.Length > 0) ? 0 : Milliseconds + 5;
 			Console.Write(sb.ToString());
 			output.Append(sb.ToString());
 			if (sb.Length > 0)
 				strResult = output.ToString().TrimEnd(new char[] { (char)13, (char)10, (char)32 }).ToUpper(); 
 			sb = new StringBuilder(); 
-			} while ((Second <= 60000) && !strResult.EndsWith(value.ToUpper()) && ((value != "<<prompt>>") || (!strResult.EndsWith("$") && !strResult.EndsWith(">")))); 
+			} while ((Milliseconds <= 60000) && !strResult.EndsWith(value.ToUpper()) && ((value != "<<prompt>>") || (!strResult.EndsWith("$") && !strResult.EndsWith(">")))); 
 			return output.ToString(); 
 		}
 		
