@@ -46,7 +46,7 @@ namespace iDoctorTelnet
 				ParseData(sb);
 				Thread.Sleep(5);
 				Milliseconds += 5;
-				strResult = sb.ToString().TrimEnd(new char[] { (char)13, (char)10, (char)32 }).ToUpper();
+				strResult = sb.ToString().TrimEnd(new char[] { '\r', '\n', ' ' }).ToUpper();
 				Console.Write(sb.ToString());
 				output.Append(sb.ToString());
 				sb = new StringBuilder();
@@ -69,7 +69,7 @@ namespace iDoctorTelnet
 			Console.Write(sb.ToString());
 			output.Append(sb.ToString());
 			if (sb.Length > 0)
-				strResult = output.ToString().TrimEnd(new char[] { (char)13, (char)10, (char)32 }).ToUpper(); 
+				strResult = output.ToString().TrimEnd(new char[] { '\r', '\n', ' ' }).ToUpper(); 
 			sb = new StringBuilder(); 
 			} while ((Milliseconds <= 60000) && !strResult.EndsWith(value.ToUpper()) && ((value != "<<prompt>>") || (!strResult.EndsWith("$") && !strResult.EndsWith(">")))); 
 			return output.ToString(); 
