@@ -157,7 +157,7 @@ namespace iDoctorFTPHelper
     public void Dispose()
     {
       if (m_cl != null)
-        ((IDisposable)m_cl).Dispose();
+        m_cl.Dispose();
     }
 
     #endregion
